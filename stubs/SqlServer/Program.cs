@@ -16,7 +16,7 @@ namespace SqlServerStandIn
     static class Program
     {
         static string usuario, password, carpeta;
-        static readonly Regex backup = new Regex(@"^\s*BACKUP\s+DATABASE\s+\[((?:[^\]]|\]\])+)\]\s+TO\s+DISK\s*=\s*'((?:[^']|'')*)'\s*;?\s*$", RegexOptions.IgnoreCase);
+        static readonly Regex backup = new Regex(@"^\s*BACKUP\s+DATABASE\s+\[((?:[^\]]|\]\])+)\]\s+TO\s+DISK\s*=\s*'((?:[^']|'')*)'\s*$", RegexOptions.IgnoreCase);
 
         static void Main(string[] args)
         {
