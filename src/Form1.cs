@@ -125,11 +125,11 @@ namespace HRExtractorBases
 
                     Directory.CreateDirectory(pthDst);
 
-                    Directory.CreateDirectory($@"{pthDst}\PAR");
+                    Directory.CreateDirectory(Path.Combine(pthDst, "PAR"));
                     File.Copy(Path.Combine(VarGlobal.rutaInstalacion, "PAR", "BD_HR_ADMIN.mdb"), Path.Combine(pthDst, "PAR", "BD_HR_ADMIN.mdb"), true);
 
                     Directory.CreateDirectory(Path.Combine(pthDst, "RUTS"));
-                    pthDstRut = $@"{pthDst}\RUTS\{rut}";
+                    pthDstRut = Path.Combine(pthDst, "RUTS", rut);
                     Directory.CreateDirectory(pthDstRut);
                     CopiarCarpetasRut();
 
@@ -139,7 +139,7 @@ namespace HRExtractorBases
                     for (int yy = 18; yy <= 22; yy++)
                     {
                         string dirBinDetYyOri = Path.Combine(VarGlobal.rutaInstalacion, "BIN", $"HRRAB{yy}");
-                        string dirBinDetYyDst = $@"{pthDst}\BIN\HRRAB{yy}";
+                        string dirBinDetYyDst = Path.Combine(pthDst, "BIN", $"HRRAB{yy}");
 
                         string tmpSdf = $@"{dirBinDetYyOri}\HrRabCcBd.sdf";
                         if (File.Exists(tmpSdf))
@@ -226,7 +226,8 @@ namespace HRExtractorBases
                 if (File.Exists(pthBakDst)) File.Delete(pthBakDst);
                 File.Move(pthBak, pthBakDst);
             }
-            catch (Exception) { }
+            // A backup that fails is left out of the zip, and the user is told which one.
+            catch (Exception ex) { MessageBox.Show($"No se pudo respaldar la base de datos \"{bd}\": {ex.Message}", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
         }
 
         private void CopiarCarpetasRut()

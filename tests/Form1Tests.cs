@@ -18,6 +18,7 @@ namespace HRExtractorBases.Tests
     public class Form1Tests : IDisposable
     {
         const string Andes = "76123456-7 Comercial Los Andes Ltda.";
+        const string Juan = "12345678-5 Juan Pérez Muñoz";
         static readonly string raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         const string dir = "/tmp/HRExtractorBases.Tests";
         readonly string anterior = Environment.CurrentDirectory;
@@ -99,12 +100,13 @@ namespace HRExtractorBases.Tests
             Ctl<Button>(f, "btnEjecutar").PerformClick();
         }
 
-        // Runs Ejecutar for Los Andes into ./destino and returns the zip's entries.
-        Dictionary<string, string> Extraer()
+        // Runs Ejecutar for contrib into ./destino, checks the warnings (up to their ':') before the
+        // success message, and returns the zip's entries.
+        Dictionary<string, string> Extraer(string contrib = Andes, params string[] avisos)
         {
             Directory.CreateDirectory("destino");
-            Assert.Equal(new[] { "Proceso ejecutado correctamente" }, Abrir(f => Ejecutar(f, Andes, Path.GetFullPath("destino"))));
-            using (ZipArchive zip = ZipFile.OpenRead($"destino/HR-BASES {Andes}.zip"))
+            Assert.Equal(avisos.Concat(new[] { "Proceso ejecutado correctamente" }), Abrir(f => Ejecutar(f, contrib, Path.GetFullPath("destino"))).Select(m => m.Split(':')[0]));
+            using (ZipArchive zip = ZipFile.OpenRead($"destino/HR-BASES {contrib}.zip"))
                 return zip.Entries.ToDictionary(e => e.FullName, e => new StreamReader(e.Open()).ReadToEnd());
         }
 
@@ -186,9 +188,10 @@ namespace HRExtractorBases.Tests
             Instalar();
             string xml = "instalacion/BIN/HRRAB21/Enterprise.xml";
             File.WriteAllText(xml, File.ReadAllText(xml).Replace("hr.2021", "mala"));
-            Dictionary<string, string> zip = Extraer();
-            Assert.Contains($"HR-BASES {Andes}/BIN/HRRAB19/HrRabCcBd.bak", zip.Keys);
-            Assert.DoesNotContain(zip.Keys, k => k.EndsWith("_21.bak"));
+            // The stand-in has no database of Juan's, so those backups are refused too.
+            Dictionary<string, string> zip = Extraer(Juan, "No se pudo respaldar la base de datos \"HrRabBd_12345678\"",
+                "No se pudo respaldar la base de datos \"HrRabCcBd_21\"", "No se pudo respaldar la base de datos \"HrRabBd_12345678_21\"");
+            Assert.Equal(new[] { $"HR-BASES {Juan}/BIN/HRRAB19/HrRabCcBd.bak" }, zip.Keys.Where(k => k.EndsWith(".bak")));
         }
     }
 }
