@@ -123,85 +123,93 @@ namespace HRExtractorBases
                     // folder name includes the full combo text.
                     string pthDst = $"HR-BASES {cbbContrib.Text}";
 
-                    Directory.CreateDirectory(pthDst);
-
-                    Directory.CreateDirectory(Path.Combine(pthDst, "PAR"));
-                    File.Copy(Path.Combine(VarGlobal.rutaInstalacion, "PAR", "BD_HR_ADMIN.mdb"), Path.Combine(pthDst, "PAR", "BD_HR_ADMIN.mdb"), true);
-
-                    Directory.CreateDirectory(Path.Combine(pthDst, "RUTS"));
-                    pthDstRut = Path.Combine(pthDst, "RUTS", rut);
-                    Directory.CreateDirectory(pthDstRut);
-                    CopiarCarpetasRut();
-
-                    Directory.CreateDirectory(Path.Combine(pthDst, "BIN"));
-                    // Only years 18 to 22 are scanned (HRRAB18 to HRRAB22). A year with no .sdf,
-                    // LOG folder or Enterprise.xml contributes nothing.
-                    for (int yy = 18; yy <= 22; yy++)
+                    try
                     {
-                        string dirBinDetYyOri = Path.Combine(VarGlobal.rutaInstalacion, "BIN", $"HRRAB{yy}");
-                        string dirBinDetYyDst = Path.Combine(pthDst, "BIN", $"HRRAB{yy}");
+                        Directory.CreateDirectory(pthDst);
 
-                        string tmpSdf = $@"{dirBinDetYyOri}\HrRabCcBd.sdf";
-                        if (File.Exists(tmpSdf))
+                        Directory.CreateDirectory(Path.Combine(pthDst, "PAR"));
+                        File.Copy(Path.Combine(VarGlobal.rutaInstalacion, "PAR", "BD_HR_ADMIN.mdb"), Path.Combine(pthDst, "PAR", "BD_HR_ADMIN.mdb"), true);
+
+                        Directory.CreateDirectory(Path.Combine(pthDst, "RUTS"));
+                        pthDstRut = Path.Combine(pthDst, "RUTS", rut);
+                        Directory.CreateDirectory(pthDstRut);
+                        CopiarCarpetasRut();
+
+                        Directory.CreateDirectory(Path.Combine(pthDst, "BIN"));
+                        // Only years 18 to 22 are scanned (HRRAB18 to HRRAB22). A year with no .sdf,
+                        // LOG folder or Enterprise.xml contributes nothing.
+                        for (int yy = 18; yy <= 22; yy++)
                         {
-                            Directory.CreateDirectory($@"{dirBinDetYyDst}");
-                            File.Copy(tmpSdf, Path.Combine(dirBinDetYyDst, "HrRabCcBd.sdf"), true);
+                            string dirBinDetYyOri = Path.Combine(VarGlobal.rutaInstalacion, "BIN", $"HRRAB{yy}");
+                            string dirBinDetYyDst = Path.Combine(pthDst, "BIN", $"HRRAB{yy}");
+
+                            string tmpSdf = $@"{dirBinDetYyOri}\HrRabCcBd.sdf";
+                            if (File.Exists(tmpSdf))
+                            {
+                                Directory.CreateDirectory($@"{dirBinDetYyDst}");
+                                File.Copy(tmpSdf, Path.Combine(dirBinDetYyDst, "HrRabCcBd.sdf"), true);
+                            }
+
+                            string tmpDirLogOri = Path.Combine(dirBinDetYyOri, "LOG");
+                            string tmpDirLogDst = Path.Combine(dirBinDetYyDst, "LOG");
+                            if (Directory.Exists(tmpDirLogOri))
+                            {
+                                Directory.CreateDirectory(Path.Combine(dirBinDetYyDst, "LOG"));
+                                // Replace swaps the origin prefix for the destination prefix to mirror
+                                // the same relative path.
+                                foreach (var filePth in Directory.GetFiles(tmpDirLogOri, "*.*"))
+                                    File.Copy(filePth, filePth.Replace(tmpDirLogOri, tmpDirLogDst), true);
+                            }
+
+                            string pthEnterpriseXmlDetYy = Path.Combine(dirBinDetYyOri, "Enterprise.xml");
+                            if (File.Exists(pthEnterpriseXmlDetYy))
+                            {
+                                Directory.CreateDirectory($@"{dirBinDetYyDst}");
+                                File.Copy(pthEnterpriseXmlDetYy, Path.Combine(dirBinDetYyDst, "Enterprise.xml"), true);
+
+                                XmlDocument xml = new XmlDocument();
+                                xml.LoadXml(File.ReadAllText(pthEnterpriseXmlDetYy));
+                                // The connection string is reset from each year's Enterprise.xml
+                                // before that year's two backups, the shared database and the per-RUT
+                                // database.
+                                XmlNode config = xml.DocumentElement.SelectSingleNode("/configuration");
+                                string dataSource = config.SelectSingleNode("Servidor").InnerText;
+                                string userId = config.SelectSingleNode("Usuario").InnerText;
+                                string password = config.SelectSingleNode("Password").InnerText;
+                                Gen.SetConnString_SqlServer(dataSource, userId, password);
+                                BackupSql(yy, (dirBinDetYyDst), "HrRabCcBd");
+                                BackupSql(yy, (dirBinDetYyDst), "HrRabBd_" + rut);
+                            }
                         }
 
-                        string tmpDirLogOri = Path.Combine(dirBinDetYyOri, "LOG");
-                        string tmpDirLogDst = Path.Combine(dirBinDetYyDst, "LOG");
-                        if (Directory.Exists(tmpDirLogOri))
-                        {
-                            Directory.CreateDirectory(Path.Combine(dirBinDetYyDst, "LOG"));
-                            // Replace swaps the origin prefix for the destination prefix to mirror
-                            // the same relative path.
-                            foreach (var filePth in Directory.GetFiles(tmpDirLogOri, "*.*"))
-                                File.Copy(filePth, filePth.Replace(tmpDirLogOri, tmpDirLogDst), true);
-                        }
 
-                        string pthEnterpriseXmlDetYy = Path.Combine(dirBinDetYyOri, "Enterprise.xml");
-                        if (File.Exists(pthEnterpriseXmlDetYy))
-                        {
-                            Directory.CreateDirectory($@"{dirBinDetYyDst}");
-                            File.Copy(pthEnterpriseXmlDetYy, Path.Combine(dirBinDetYyDst, "Enterprise.xml"), true);
+                        string pthDstZip = pthDst + ".zip";
+                        string pthDstZipDesktop = Path.Combine(pth, pthDstZip);
 
-                            XmlDocument xml = new XmlDocument();
-                            xml.LoadXml(File.ReadAllText(pthEnterpriseXmlDetYy));
-                            // The connection string is reset from each year's Enterprise.xml
-                            // before that year's two backups, the shared database and the per-RUT
-                            // database.
-                            XmlNode config = xml.DocumentElement.SelectSingleNode("/configuration");
-                            string dataSource = config.SelectSingleNode("Servidor").InnerText;
-                            string userId = config.SelectSingleNode("Usuario").InnerText;
-                            string password = config.SelectSingleNode("Password").InnerText;
-                            Gen.SetConnString_SqlServer(dataSource, userId, password);
-                            BackupSql(yy, (dirBinDetYyDst), "HrRabCcBd");
-                            BackupSql(yy, (dirBinDetYyDst), "HrRabBd_" + rut);
-                        }
+                        // File.Move throws if the target exists, so an earlier zip with the same name
+                        // is replaced. It goes before the zip is made: here an interrupted run may
+                        // have left one, and the destination may be this same folder.
+                        if (File.Exists(pthDstZip)) File.Delete(pthDstZip);
+                        if (File.Exists(pthDstZipDesktop)) File.Delete(pthDstZipDesktop);
+
+                        // Passing true keeps the "HR-BASES ..." folder as the root entry inside the
+                        // zip.
+                        ZipFile.CreateFromDirectory(pthDst, pthDstZip, CompressionLevel.Optimal, true);
+
+                        File.Move(pthDstZip, pthDstZipDesktop);
+
+                        // The destination is saved only after a successful run.
+                        File.WriteAllLines(pthCfg, new string[] { pth });
+
+                        MessageBox.Show("Proceso ejecutado correctamente", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
-
-
-                    string pthDstZip = pthDst + ".zip";
-                    string pthDstZipDesktop = Path.Combine(pth, pthDstZip);
-
-                    // Passing true keeps the "HR-BASES ..." folder as the root entry inside the
-                    // zip.
-                    ZipFile.CreateFromDirectory(pthDst, pthDstZip, CompressionLevel.Optimal, true);
-
-                    Directory.Delete(pthDst, true);
-                    // File.Move throws if the target exists, so an earlier zip with the same name
-                    // is replaced.
-                    if (File.Exists(pthDstZipDesktop)) File.Delete(pthDstZipDesktop);
-
-                    File.Move(pthDstZip, pthDstZipDesktop);
-
-                    // The destination is saved only after a successful run.
-                    File.WriteAllLines(pthCfg, new string[] { pth });
-
-                    MessageBox.Show("Proceso ejecutado correctamente", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-
-                    btnEjecutar.Text = "Ejecutar";
-                    btnEjecutar.Enabled = true;
+                    finally
+                    {
+                        // Also after a failure, so the button works again and no work folder stays.
+                        if (Directory.Exists(pthDst)) Directory.Delete(pthDst, true);
+                        btnEjecutar.Text = "Ejecutar";
+                        btnEjecutar.Enabled = true;
+                    }
                     btnEjecutar.Focus();
                     return false;
                 }
