@@ -88,9 +88,9 @@ namespace HRExtractorBases
 
         private void BtnPthDst_Click(object sender, EventArgs e)
         {
-            CommonOpenFileDialog dlg = new CommonOpenFileDialog { IsFolderPicker = true, InitialDirectory = txtPthDst.Text };
-            if (dlg.ShowDialog() == CommonFileDialogResult.Ok)
-                txtPthDst.Text = dlg.FileName;
+            using (CommonOpenFileDialog dlg = new CommonOpenFileDialog { IsFolderPicker = true, InitialDirectory = txtPthDst.Text })
+                if (dlg.ShowDialog() == CommonFileDialogResult.Ok)
+                    txtPthDst.Text = dlg.FileName;
         }
 
         private string GetRutCbb()
