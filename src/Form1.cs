@@ -52,7 +52,7 @@ namespace HRExtractorBases
                 if (lstDir.Any(x.Rut.Contains))
                     cbbContrib.Items.Add(x.RutNom);
 
-            AutoCompleteBehavior spf = new AutoCompleteBehavior(cbbContrib);
+            new AutoCompleteBehavior(cbbContrib);
         }
 
         private void SetVarFromConfig()
@@ -96,7 +96,7 @@ namespace HRExtractorBases
             // Only text that exactly matches a listed RutNom counts. The RUT is the part before
             // the first '-', so "A-B" gives "A".
             if (VarGlobal.lstCon.Any(x => x.RutNom == cbbContrib.Text))
-                return cbbContrib.Text.ToString().Split('-')[0];
+                return cbbContrib.Text.Split('-')[0];
             return "";
         }
 
@@ -144,7 +144,7 @@ namespace HRExtractorBases
                             string tmpSdf = $@"{dirBinDetYyOri}\HrRabCcBd.sdf";
                             if (File.Exists(tmpSdf))
                             {
-                                Directory.CreateDirectory($@"{dirBinDetYyDst}");
+                                Directory.CreateDirectory(dirBinDetYyDst);
                                 File.Copy(tmpSdf, Path.Combine(dirBinDetYyDst, "HrRabCcBd.sdf"), true);
                             }
 
@@ -152,7 +152,7 @@ namespace HRExtractorBases
                             string tmpDirLogDst = Path.Combine(dirBinDetYyDst, "LOG");
                             if (Directory.Exists(tmpDirLogOri))
                             {
-                                Directory.CreateDirectory(Path.Combine(dirBinDetYyDst, "LOG"));
+                                Directory.CreateDirectory(tmpDirLogDst);
                                 // Replace swaps the origin prefix for the destination prefix to mirror
                                 // the same relative path.
                                 foreach (var filePth in Directory.GetFiles(tmpDirLogOri, "*.*"))
@@ -162,7 +162,7 @@ namespace HRExtractorBases
                             string pthEnterpriseXmlDetYy = Path.Combine(dirBinDetYyOri, "Enterprise.xml");
                             if (File.Exists(pthEnterpriseXmlDetYy))
                             {
-                                Directory.CreateDirectory($@"{dirBinDetYyDst}");
+                                Directory.CreateDirectory(dirBinDetYyDst);
                                 File.Copy(pthEnterpriseXmlDetYy, Path.Combine(dirBinDetYyDst, "Enterprise.xml"), true);
 
                                 XmlDocument xml = new XmlDocument();
@@ -175,8 +175,8 @@ namespace HRExtractorBases
                                 string userId = config.SelectSingleNode("Usuario").InnerText;
                                 string password = config.SelectSingleNode("Password").InnerText;
                                 Gen.SetConnString_SqlServer(dataSource, userId, password);
-                                BackupSql(yy, (dirBinDetYyDst), "HrRabCcBd");
-                                BackupSql(yy, (dirBinDetYyDst), "HrRabBd_" + rut);
+                                BackupSql(yy, dirBinDetYyDst, "HrRabCcBd");
+                                BackupSql(yy, dirBinDetYyDst, "HrRabBd_" + rut);
                             }
                         }
 
