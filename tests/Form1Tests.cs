@@ -123,7 +123,7 @@ namespace HRExtractorBases.Tests
         public void ListaSoloContribuyentesConCarpetaEnRuts()
         {
             Instalar();
-            Abrir(f => Assert.Equal(new[] { Andes, "12345678-5 Juan Pérez Muñoz" }, Ctl<ComboBox>(f, "cbbContrib").Items.Cast<string>()));
+            Abrir(f => Assert.Equal(new[] { Andes, Juan }, Ctl<ComboBox>(f, "cbbContrib").Items.Cast<string>()));
         }
 
         [Fact]
@@ -174,8 +174,8 @@ namespace HRExtractorBases.Tests
                 Ejecutar(f, "76123456-7", "destino");
                 Directory.Delete("instalacion/RUTS/76123456", true);
                 Ejecutar(f, Andes, "destino");
-                Ejecutar(f, "12345678-5 Juan Pérez Muñoz", "");
-                Ejecutar(f, "12345678-5 Juan Pérez Muñoz", "no-existe");
+                Ejecutar(f, Juan, "");
+                Ejecutar(f, Juan, "no-existe");
             });
             Assert.Equal(new[] { "Debes Seleccionar un Contribuyente válido", "El directorio del RUT \"76123456\" no existe",
                 "Debes ingresar el Directorio de Destino", "El Directorio de Destino \"no-existe\" no existe" }, msgs);
